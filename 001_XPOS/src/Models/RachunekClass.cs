@@ -10,7 +10,7 @@ namespace XPOS.Models
     public class RachunekClass
     {
         [PrimaryKey, AutoIncrement]
-        public string rachId { get; set; }
+        public int rachId { get; set; }
         public string rachNrKasy { get; set; }
         public string rachIdKasy { get; set; }
         public string rachRachNr { get; set; }

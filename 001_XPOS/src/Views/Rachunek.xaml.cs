@@ -55,9 +55,8 @@ namespace XPOS.Views
                     GlPortBazy = doday.PortMysql;
                     AdresSklepu = doday.AdresSklepu;
                 }
-                // The port setting is read but not put into the connection string, so the client's
-                // default port is used.
-                PolaczeniezBazaSql = "SERVER=" + GlAdresBazy + " ;DATABASE=" + GlNazwaBazy + " ;UID=" + GlUzytBazy + " ;PASSWORD=" + GlHasloBazy + " ;CharSet = " + GlKodowanieBazy + ";" ;
+                // An empty port setting leaves the client's default port.
+                PolaczeniezBazaSql = "SERVER=" + GlAdresBazy + " ;DATABASE=" + GlNazwaBazy + " ;UID=" + GlUzytBazy + " ;PASSWORD=" + GlHasloBazy + " ;PORT=" + GlPortBazy + " ;CharSet = " + GlKodowanieBazy + ";" ;
             }
         }
 
