@@ -43,7 +43,7 @@ namespace XPOS.Tests
         {
             Do("tap ...", "type entryNrKasy " + nrKasy, "type entryAdresMysql 127.0.0.1", "type entryUserMysql xpos",
                "type entryPassMysql xpos", "type entryBazaMysql xpos", "type entryBazaKodowanieMysql utf8mb4",
-               "type entryPortMysql " + port, "tap Zapisz");
+               "type entryPortMysql " + port, "type entryAdresSklepu http://127.0.0.1/", "tap Zapisz");
             return View<Xamarin.Forms.Label>("lblIdkasy").Text;
         }
 

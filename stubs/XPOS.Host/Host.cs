@@ -14,7 +14,7 @@ using Xamarin.Forms.Internals;
 
 namespace XPOS.Host
 {
-    public class Host : IPlatformServices, ISystemResourcesProvider
+    public class Host : IPlatformServices, ISystemResourcesProvider, IIsolatedStorageFile
     {
         public static TextReader Input = Console.In;
         public static TextWriter Output = Console.Out;
@@ -135,12 +135,20 @@ namespace XPOS.Host
         public Color GetNamedColor(string name) => Color.Default;
         public OSAppTheme RequestedTheme => OSAppTheme.Unspecified;
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => this;
         public void OpenUriAction(Uri uri) => throw new NotSupportedException();
         public void StartTimer(TimeSpan interval, Func<bool> callback) => throw new NotSupportedException();
         public string RuntimePlatform => Device.Android;
         public void QuitApplication() => throw new NotSupportedException();
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+
+        // An image store that keeps nothing: no picture is downloaded here.
+        public Task CreateDirectoryAsync(string path) => Task.CompletedTask;
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(true);
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(false);
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => throw new NotSupportedException();
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => throw new NotSupportedException();
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => throw new NotSupportedException();
     }
 }
