@@ -62,7 +62,7 @@ namespace XPOS.Host
                     if (button != null) button.SendClicked();
                     else ((IMenuItemController)page.ToolbarItems.First(t => t.Text == rest)).Activate();
                     break;
-                case "type": Find<Entry>(page, r[0]).Text = (r[1] + " " + r[2]).Trim(); break;
+                case "type": Find<Entry>(page, r[0]).Text = rest.Substring(r[0].Length).Trim(); break;
                 case "enter": Find<Entry>(page, r[0]).SendCompleted(); break;
                 case "pick":
                     ListView list = Find<ListView>(page, r[0]);
@@ -70,8 +70,7 @@ namespace XPOS.Host
                     break;
                 case "menu":
                     ListView rows = Find<ListView>(page, r[0]);
-                    Cell cell = (Cell)rows.ItemTemplate.CreateContent();
-                    cell.BindingContext = Rows(rows).ElementAt(int.Parse(r[1]));
+                    Cell cell = CellOf(rows, Rows(rows).ElementAt(int.Parse(r[1])));
                     ((IMenuItemController)cell.ContextActions.First(m => m.Text == r[2].Trim())).Activate();
                     break;
                 case "back": App.MainPage.Navigation.PopAsync(); break;
@@ -98,11 +97,7 @@ namespace XPOS.Host
                     Output.WriteLine("list " + NameOf(page, list));
                     int n = 0;
                     foreach (object item in Rows(list))
-                    {
-                        var cell = (ViewCell)list.ItemTemplate.CreateContent();
-                        cell.BindingContext = item;
-                        Output.WriteLine("  " + n++ + ": " + string.Join(" | ", Visible(cell.View).OfType<Label>().Select(l => l.Text)));
-                    }
+                        Output.WriteLine("  " + n++ + ": " + string.Join(" | ", Visible(((ViewCell)CellOf(list, item)).View).OfType<Label>().Select(l => l.Text)));
                 }
             }
             foreach (ToolbarItem item in page.ToolbarItems) Output.WriteLine("toolbar " + item.Text);
@@ -113,6 +108,14 @@ namespace XPOS.Host
             if (element is VisualElement v && !v.IsVisible) return Enumerable.Empty<Element>();
             if (element is ListView) return new[] { element };
             return new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Visible));
+        }
+
+        // The cell that the list's template makes for a row, as a renderer makes it.
+        static Cell CellOf(ListView list, object item)
+        {
+            var cell = (Cell)list.ItemTemplate.CreateContent();
+            cell.BindingContext = item;
+            return cell;
         }
 
         static IEnumerable<object> Rows(ListView list) => ((IEnumerable)list.ItemsSource ?? new object[0]).Cast<object>();
