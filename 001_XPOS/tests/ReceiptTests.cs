@@ -47,6 +47,9 @@ namespace XPOS.Tests
             Assert.False(Shown("OknoWyboru"));
             Do("type entryPLU nie-ma-takiego", "enter entryPLU");
             Assert.Contains("[Brak towaru]", Screen.ToString());
+            Execute("REPLACE INTO plu_ps_product (id_plu, name, ean13) VALUES (904, 'Testowy Cukier', '5909990000042')");
+            Do("type entryPLU 5909990000042", "enter entryPLU");
+            Assert.Contains("[Błąd]", Screen.ToString());
             Do("type entryPLU kawa", "enter entryPLU");
             Assert.True(Shown("OknoWyboru"));
             Assert.Equal(new[] { "Testowa Kawa Mielona", "Testowa Kawa Ziarnista" }, Rows("listaPLUview"));
@@ -79,6 +82,8 @@ namespace XPOS.Tests
             Assert.Equal(new object[] { 2.5m, 3.99m, 9.975m }, Lines(id, "rach_ILOSC, rach_CENAbrutto, rach_WARTOSCbrutto").Single());
             Do("pick RachunekPozycje 0", "type txtIlosc", "type txtCena", "tap Zapisz");
             Assert.Equal(new object[] { 0m, 0m, 0m }, Lines(id, "rach_ILOSC, rach_CENAbrutto, rach_WARTOSCbrutto").Single());
+            Do("pick RachunekPozycje 0", "type txtCena abc", "tap Zapisz");
+            Assert.Contains("[Błąd] To nie jest liczba: abc", Screen.ToString());
 
             Do("pick RachunekPozycje 0", "tap X");
             Assert.False(Shown("OknoZmien"));
@@ -119,6 +124,8 @@ namespace XPOS.Tests
             string id = Login("17", "5909990000011");
             Do("type txtWplata " + 20m, "tap Gotówka");
             Assert.Equal((20m - 13.20m).ToString(), View<Label>("lblReszta").Text);
+            Do("type txtWplata", "tap Gotówka");
+            Assert.Contains("[Błąd]", Screen.ToString());
             Do("tap 50");
             Assert.Equal((50m - 13.20m).ToString(), View<Label>("lblReszta").Text);
             Do("tap Karta");

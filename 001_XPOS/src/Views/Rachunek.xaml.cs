@@ -94,7 +94,7 @@ namespace XPOS.Views
         //Dane do pozycji w tablicy RACHUNEK
         private void dane_listyPOZ()
         {
-            MySqlConnection polaczenie = new MySqlConnection(PolaczeniezBazaSql);
+            using MySqlConnection polaczenie = new MySqlConnection(PolaczeniezBazaSql);
             polaczenie.Open();
             // Open rows are those with rach_STAN = 0 for this register's number and id; the list,
             // the totals and the amount in the payment box are all rebuilt from them on every
@@ -268,7 +268,7 @@ namespace XPOS.Views
                 String symbolVat = "";
 
                 decimal VatProcent = 0;
-                MySqlConnection polaczenie = new MySqlConnection(PolaczeniezBazaSql);
+                using MySqlConnection polaczenie = new MySqlConnection(PolaczeniezBazaSql);
                 // The name match is case-insensitive and matches anywhere in the name: typing
                 // "kawa" finds "Kawa Mielona".
                 string selectStatementPRO = "SELECT * from plu_ps_product WHERE  ean13=?ean   OR LOWER(NAME) LIKE LOWER(?nazwa)";
@@ -364,8 +364,9 @@ namespace XPOS.Views
                 }
                 polaczenie.Close();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DisplayAlert("Błąd", ex.Message, "OK");
             }
         }
 
@@ -430,12 +431,12 @@ namespace XPOS.Views
         {
             string cenaPozZmian = txtCena.Text;
             if (String.IsNullOrEmpty(cenaPozZmian)) cenaPozZmian = "0";
-            // Empty fields count as 0; Convert.ToDecimal reads the text using the device culture,
-            // so "2,5" works on a Polish-culture device.
-            decimal cenaPozwart = Convert.ToDecimal(cenaPozZmian);
+            // Empty fields count as 0; the text is read using the device culture, so "2,5" works on
+            // a Polish-culture device, and text that is not a number shows an alert and saves nothing.
+            if (!decimal.TryParse(cenaPozZmian, out decimal cenaPozwart)) { DisplayAlert("Błąd", "To nie jest liczba: " + cenaPozZmian, "OK"); return; }
             string iloPozZmian = txtIlosc.Text;
             if (String.IsNullOrEmpty(iloPozZmian)) iloPozZmian = "0";
-            decimal iloPozwart = Convert.ToDecimal(iloPozZmian);
+            if (!decimal.TryParse(iloPozZmian, out decimal iloPozwart)) { DisplayAlert("Błąd", "To nie jest liczba: " + iloPozZmian, "OK"); return; }
             // The new line value is price times quantity without rounding: 2.5 × 3.99 = 9.975,
             // which the list later shows rounded.
             decimal wartDoZapis = cenaPozwart * iloPozwart;
@@ -513,15 +514,18 @@ namespace XPOS.Views
             insertPods.ExecuteNonQuery();
 
             //Dodanie 1 do następnego numer paragonu "nr_nr" w tablicy "numery"
+            // The increment and the read share one transaction, which holds the numery row until
+            // the number is read, so two registers finishing together never get the same number.
+            MySqlTransaction transakcja = polaczenie.BeginTransaction();
             string sqlUpdateNumPar = "UPDATE numery SET nr_nr = nr_nr + 1 WHERE nr_id = 1";
-            MySqlCommand zapUpdateNumPar = new MySqlCommand(sqlUpdateNumPar, polaczenie);
+            MySqlCommand zapUpdateNumPar = new MySqlCommand(sqlUpdateNumPar, polaczenie, transakcja);
             zapUpdateNumPar.ExecuteNonQuery();
 
             //Odczyt następnego numeru paragonu
 
             double nastNumPar = 0;
             string sqlselNumPar = "SELECT nr_nr FROM numery WHERE nr_id=1";
-            MySqlCommand polNumPar = new MySqlCommand(sqlselNumPar, polaczenie);
+            MySqlCommand polNumPar = new MySqlCommand(sqlselNumPar, polaczenie, transakcja);
             MySqlDataReader datPolNumPar = polNumPar.ExecuteReader();
             // Only the last row read counts; if the numery row with nr_id 1 is missing, the
             // receipt number stays 0.
@@ -530,6 +534,7 @@ namespace XPOS.Views
                 nastNumPar = Convert.ToDouble(datPolNumPar["nr_nr"]);
             }
             datPolNumPar.Close();
+            transakcja.Commit();
 
             //Zakończenie wszystkich pozycji tablicy Rachunek i ustawienie im numeru paragonu
             string sqlUpdateRach = "UPDATE rachunek SET rachNRrach = \"" + nastNumPar.ToString() + "\", rach_STAN=5, rach_NieFisk = " + czyNieFisk.ToString() + ", rach_NIP = ?rni, rach_FP = \"" + rach_FP + "\" WHERE rachNRkasy = ?rnk AND rachIDkasy = ?rik AND rach_STAN = 0 ";
@@ -605,8 +610,9 @@ namespace XPOS.Views
         private void btnplGotowka_Clicked(object sender, EventArgs e)
         {
             rach_FP = "gotowka";
-            // Throws if the payment box is empty or not a number in the device culture.
-            decimal reszta = Convert.ToDecimal(txtWplata.Text) - wartosccalegoparagonu;
+            // An empty payment box, or one that is not a number in the device culture, shows an alert.
+            if (!decimal.TryParse(txtWplata.Text, out decimal wplata)) { DisplayAlert("Błąd", "To nie jest liczba: " + txtWplata.Text, "OK"); return; }
+            decimal reszta = wplata - wartosccalegoparagonu;
             lblReszta.Text = reszta.ToString();
             lblFormaPlatnosci.Text = "Forma płatności: GOTÓWKA";
         }
