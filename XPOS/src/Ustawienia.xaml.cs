@@ -40,8 +40,8 @@ namespace XPOS
                 // the call leaves an existing table as it is.
                 conn.CreateTable<UstawieniaClass>();
 
-                var concact = conn.CreateCommand("select * FROM UstawieniaClass");
-                var qdane = concact.ExecuteQuery<UstawieniaClass>();
+                var polecenie = conn.CreateCommand("select * FROM UstawieniaClass");
+                var qdane = polecenie.ExecuteQuery<UstawieniaClass>();
 
                 // If several rows exist, the last one read wins. On an empty table the fields keep
                 // their earlier values, which start as null, so the entries stay blank.

@@ -43,17 +43,17 @@ namespace XPOS.Views
 
                 // If several settings rows exist, the last one read wins; with none, every static
                 // stays at its default and the connection string has empty fields.
-                foreach (var doday in connection.Query<UstawieniaClass>("select * FROM UstawieniaClass"))
+                foreach (var ustawienia in connection.Query<UstawieniaClass>("select * FROM UstawieniaClass"))
                 {
-                    NrKasy = doday.NrKasy;
-                    IdKasy = doday.IdKasy;
-                    GlAdresBazy = doday.AdresMysql;
-                    GlUzytBazy = doday.UserMysql;
-                    GlHasloBazy = doday.PassMysql;
-                    GlNazwaBazy = doday.BazaMysql;
-                    GlKodowanieBazy = doday.KodowanieMysql;
-                    GlPortBazy = doday.PortMysql;
-                    AdresSklepu = doday.AdresSklepu;
+                    NrKasy = ustawienia.NrKasy;
+                    IdKasy = ustawienia.IdKasy;
+                    GlAdresBazy = ustawienia.AdresMysql;
+                    GlUzytBazy = ustawienia.UserMysql;
+                    GlHasloBazy = ustawienia.PassMysql;
+                    GlNazwaBazy = ustawienia.BazaMysql;
+                    GlKodowanieBazy = ustawienia.KodowanieMysql;
+                    GlPortBazy = ustawienia.PortMysql;
+                    AdresSklepu = ustawienia.AdresSklepu;
                 }
                 // An empty port setting leaves the client's default port.
                 PolaczeniezBazaSql = "SERVER=" + GlAdresBazy + " ;DATABASE=" + GlNazwaBazy + " ;UID=" + GlUzytBazy + " ;PASSWORD=" + GlHasloBazy + " ;PORT=" + GlPortBazy + " ;CharSet = " + GlKodowanieBazy + ";" ;
@@ -160,8 +160,8 @@ namespace XPOS.Views
             MySqlConnection polaczenie = new MySqlConnection(PolaczeniezBazaSql);
             string selectStatementPRO = "SELECT * from plu_ps_product WHERE id_plu = " + kodID.ToString() + " ";
             polaczenie.Open();
-            MySqlCommand zapiszPRO = new MySqlCommand(selectStatementPRO, polaczenie);
-            MySqlDataReader readerPRO = zapiszPRO.ExecuteReader();
+            MySqlCommand zapPRO = new MySqlCommand(selectStatementPRO, polaczenie);
+            MySqlDataReader readerPRO = zapPRO.ExecuteReader();
             while (readerPRO.Read())
             {
                 i = i + 1;
@@ -184,7 +184,7 @@ namespace XPOS.Views
                 VatProcent = Convert.ToDecimal(readerPRO["rate"]);
             }
             readerPRO.Close();
-            zapiszPRO.ExecuteNonQuery();
+            zapPRO.ExecuteNonQuery();
 
             MySqlCommand insertCommand1 = new MySqlCommand("INSERT INTO rachunek (rachNRkasy, rachIDkasy, rach_NRpoz, rach_PLU, rach_EAN, rach_NAZWA, rach_NAZWAskt, rach_ILOSC, rach_CENAbrutto, rach_WARTOSCbrutto, rach_VATsymbol, rach_VAT, rach_JMsymbol, rach_NIP, rach_PS_id_product, rach_PS_id_product_attribute) VALUES(?rnk, ?rik, ?rnp, ?rpl, ?rea, ?rna, ?rns, ?ril, ?rcb, ?rwb, ?rvs, ?rva, ?rjm, ?rni, ?rpi, ?rpa)", polaczenie);
             insertCommand1.Parameters.Add(new MySqlParameter("rnk", NrKasy));
@@ -262,7 +262,7 @@ namespace XPOS.Views
                 int i = 0, plu_id = 0, attrib_id = 0;
                 String plName = "";
                 String plNameShort = "";
-                int plUoz = 0;
+                int plPLU = 0;
                 String plEan = "";
                 decimal plPrice = 0;
                 String symbolVat = "";
@@ -273,10 +273,10 @@ namespace XPOS.Views
                 // "kawa" finds "Kawa Mielona".
                 string selectStatementPRO = "SELECT * from plu_ps_product WHERE  ean13=?ean   OR LOWER(NAME) LIKE LOWER(?nazwa)";
                 polaczenie.Open();
-                MySqlCommand zapiszPRO = new MySqlCommand(selectStatementPRO, polaczenie);
-                zapiszPRO.Parameters.Add(new MySqlParameter("ean", entryEAN.Text));
-                zapiszPRO.Parameters.Add(new MySqlParameter("nazwa", "%" + entryEAN.Text + "%"));
-                MySqlDataReader readerPRO = zapiszPRO.ExecuteReader();
+                MySqlCommand zapPRO = new MySqlCommand(selectStatementPRO, polaczenie);
+                zapPRO.Parameters.Add(new MySqlParameter("ean", entryEAN.Text));
+                zapPRO.Parameters.Add(new MySqlParameter("nazwa", "%" + entryEAN.Text + "%"));
+                MySqlDataReader readerPRO = zapPRO.ExecuteReader();
                 while (readerPRO.Read())
                 {
                     // The loop keeps only the last row's fields, which are used only when exactly
@@ -302,7 +302,7 @@ namespace XPOS.Views
                     VatProcent = Convert.ToDecimal(readerPRO["rate"]);
                 }
                 readerPRO.Close();
-                zapiszPRO.ExecuteNonQuery();
+                zapPRO.ExecuteNonQuery();
                 if (i == 1)
                 {
                     MySqlCommand insertCommand1 = new MySqlCommand("INSERT INTO rachunek (rachNRkasy, rachIDkasy, rach_NRpoz, rach_PLU, rach_EAN, rach_NAZWA, rach_NAZWAskt, rach_ILOSC, rach_CENAbrutto, rach_WARTOSCbrutto, rach_VATsymbol, rach_VAT, rach_JMsymbol, rach_NIP, rach_PS_id_product, rach_PS_id_product_attribute) VALUES(?rnk, ?rik, ?rnp, ?rpl, ?rea, ?rna, ?rns, ?ril, ?rcb, ?rwb, ?rvs, ?rva, ?rjm, ?rni, ?rpi, ?rpa)", polaczenie);
@@ -311,7 +311,7 @@ namespace XPOS.Views
                     // The position number is the match count, which is always 1 here, not the
                     // row's place on the receipt.
                     insertCommand1.Parameters.Add(new MySqlParameter("rnp", i));
-                    insertCommand1.Parameters.Add(new MySqlParameter("rpl", plUoz));
+                    insertCommand1.Parameters.Add(new MySqlParameter("rpl", plPLU));
                     insertCommand1.Parameters.Add(new MySqlParameter("rea", plEan));
                     insertCommand1.Parameters.Add(new MySqlParameter("rna", plName));
                     insertCommand1.Parameters.Add(new MySqlParameter("rns", plNameShort));
@@ -340,10 +340,10 @@ namespace XPOS.Views
                     // The same search is run again to fill the choice list with the fields the
                     // list shows.
                     string selectStatement = "SELECT * from plu_ps_product WHERE ean13=?ean   OR LOWER(NAME) LIKE LOWER(?nazwa) ";
-                    MySqlCommand zapisz = new MySqlCommand(selectStatement, polaczenie);
-                    zapisz.Parameters.Add(new MySqlParameter("ean", entryEAN.Text));
-                    zapisz.Parameters.Add(new MySqlParameter("nazwa", "%" + entryEAN.Text + "%"));
-                    MySqlDataReader reader = zapisz.ExecuteReader();
+                    MySqlCommand zapLista = new MySqlCommand(selectStatement, polaczenie);
+                    zapLista.Parameters.Add(new MySqlParameter("ean", entryEAN.Text));
+                    zapLista.Parameters.Add(new MySqlParameter("nazwa", "%" + entryEAN.Text + "%"));
+                    MySqlDataReader reader = zapLista.ExecuteReader();
                     listaPLUs = new List<listaPLU>();
                     while (reader.Read())
                     {
@@ -360,7 +360,7 @@ namespace XPOS.Views
                     }
                     reader.Close();
                     listaPLUview.ItemsSource = listaPLUs;
-                    zapisz.ExecuteNonQuery();
+                    zapLista.ExecuteNonQuery();
                 }
                 polaczenie.Close();
             }
@@ -440,16 +440,15 @@ namespace XPOS.Views
             // The new line value is price times quantity without rounding: 2.5 × 3.99 = 9.975,
             // which the list later shows rounded.
             decimal wartDoZapis = cenaPozwart * iloPozwart;
-            // Decimal commas become dots so the numbers fit SQL syntax; iloPozZmian holds the
-            // price and cenPozZmi the quantity, and the UPDATE puts each into its matching column.
-            string iloPozZmi = Convert.ToString(cenaPozwart).Replace(",", ".");
-            string cenPozZmi = Convert.ToString(iloPozwart).Replace(",", ".");
+            // Decimal commas become dots so the numbers fit SQL syntax.
+            string cenPozZmi = Convert.ToString(cenaPozwart).Replace(",", ".");
+            string iloPozZmi = Convert.ToString(iloPozwart).Replace(",", ".");
             string wartPozZmi = Convert.ToString(wartDoZapis).Replace(",", ".");
             MySqlConnection polaczenie = new MySqlConnection(PolaczeniezBazaSql);
             polaczenie.Open();
-            string sqlUsunPoz = "UPDATE rachunek SET rach_ILOSC = " + cenPozZmi + ", rach_CENAbrutto = " + iloPozZmi + ", rach_WARTOSCbrutto = " + wartPozZmi + " WHERE rach_ID = " + zmienPOZ.ToString() + " ";
-            MySqlCommand zapUsunPoz = new MySqlCommand(sqlUsunPoz, polaczenie);
-            zapUsunPoz.ExecuteNonQuery();
+            string sqlZmienPoz = "UPDATE rachunek SET rach_ILOSC = " + iloPozZmi + ", rach_CENAbrutto = " + cenPozZmi + ", rach_WARTOSCbrutto = " + wartPozZmi + " WHERE rach_ID = " + zmienPOZ.ToString() + " ";
+            MySqlCommand zapZmienPoz = new MySqlCommand(sqlZmienPoz, polaczenie);
+            zapZmienPoz.ExecuteNonQuery();
             polaczenie.Close();
             dane_listyPOZ();
             OknoZmien.IsVisible = false;
