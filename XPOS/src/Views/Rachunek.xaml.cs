@@ -120,7 +120,7 @@ namespace XPOS.Views
                 listaPLUpozs.Add(new listaPLUpoz
                 {
                     rachID = Convert.ToInt32(daneRACHUNEKpoz["rach_ID"]),
-                    nazwaPOZ = i.ToString() + ". " + (Convert.ToString(daneRACHUNEKpoz["rach_NAZWA"])),
+                    nazwaPOZ = i.ToString() + ". " + Convert.ToString(daneRACHUNEKpoz["rach_NAZWA"]),
                     cenaPOZ = Math.Round(Convert.ToDecimal(daneRACHUNEKpoz["rach_CENAbrutto"]), 2),
                     iloscPOZ = Math.Round(Convert.ToDecimal(daneRACHUNEKpoz["rach_ILOSC"]), 3),
                     wartPOZ = Math.Round(Convert.ToDecimal(daneRACHUNEKpoz["rach_WARTOSCbrutto"]), 2),
